@@ -59,6 +59,7 @@ namespace DlcServer
                 catch (Exception exception)
                 {
                     OnError("Could not answer " + context.Request.Url, exception);
+                    context.Response.Abort();
                 }
             }
         }
@@ -67,20 +68,19 @@ namespace DlcServer
         {
             string name = context.Request.Url.AbsolutePath.Substring(1);
             string path = Path.Combine(_contentFolder, name);
-            using (HttpListenerResponse response = context.Response)
-            {
-                if (!File.Exists(path))
-                {
-                    response.StatusCode = 404;
-                    OnWarning("Not found: " + name, null);
-                    return;
-                }
-
-                byte[] bytes = File.ReadAllBytes(path);
-                response.ContentLength64 = bytes.Length;
-                response.OutputStream.Write(bytes, 0, bytes.Length);
+            HttpListenerResponse response = context.Response;
+            // Mono's Abort sends the status set so far, so a failure before the file is read answers 500.
+            response.StatusCode = 500;
+            bool found = File.Exists(path);
+            byte[] content = found ? File.ReadAllBytes(path) : new byte[0];
+            response.StatusCode = found ? 200 : 404;
+            // Closed, never disposed: Mono's Dispose closes the connection again, even after Close, and
+            // breaks the next keep-alive request on it.
+            response.Close(content, false);
+            if (found)
                 OnInformation("Downloaded " + name, null);
-            }
+            else
+                OnWarning("Not found: " + name, null);
         }
     }
 }
