@@ -28,17 +28,20 @@ public class DlcServerServiceTests
     }
 
     [Fact]
-    public void ServesContentLogsEachStepAndServesAgainAfterRestart()
+    public void ServesContentLogsEachStepAndServesOnAfterErrorAndRestart()
     {
         string content = Directory.CreateDirectory(Path.Combine(_folder, "Content")).FullName;
         File.WriteAllBytes(Path.Combine(content, "map.pak"), new byte[] { 0, 1, 255 });
         File.WriteAllText(Path.Combine(content, "skin.txt"), "red");
+        // Sparse and over 2 GB, so reading it throws.
+        using (var huge = File.Create(Path.Combine(content, "huge.pak"))) huge.SetLength(3L << 30);
         var service = new TestService();
         for (int i = 0; i < 2; i++)
         {
             service.Start(Prefix, content);
             using (var client = new WebClient())
             {
+                Assert.Throws<WebException>(() => client.DownloadData(Prefix + "huge.pak"));
                 Assert.Equal(new byte[] { 0, 1, 255 }, client.DownloadData(Prefix + "map.pak"));
                 Assert.Equal("red", client.DownloadString(Prefix + "skin.txt"));
                 var e = Assert.Throws<WebException>(() => client.DownloadData(Prefix + "none.pak"));
@@ -47,10 +50,11 @@ public class DlcServerServiceTests
             service.Stop();
         }
 
+        File.Delete(Path.Combine(content, "huge.pak"));
         var log = entries();
         Assert.All(log, e => Assert.Equal("DLC Server", e.Source));
-        Assert.Equal(new long[] { 3, 1, 3, 3, 4, 2, 3, 1, 3, 3, 4, 2 }, log.Select(e => e.InstanceId));
-        Assert.Equal(EventLogEntryType.Warning, log[4].EntryType);
+        Assert.Equal(new long[] { 3, 1, 5, 3, 3, 4, 2, 3, 1, 5, 3, 3, 4, 2 }, log.Select(e => e.InstanceId));
+        Assert.Equal(EventLogEntryType.Warning, log[5].EntryType);
     }
 
     [Fact]
