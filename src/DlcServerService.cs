@@ -54,20 +54,17 @@ using System;
  
          private void HandleInformation(string message, Exception exception)
          {
-             string s = message + makeExceptionText(exception);
-             _eventLog.WriteEntry(s, EventLogEntryType.Information, 3);
+             _eventLog.WriteEntry(message + makeExceptionText(exception), EventLogEntryType.Information, 3);
          }
  
          private void HandleWarning(string message, Exception exception)
          {
-             string s = message + makeExceptionText(exception);
-             _eventLog.WriteEntry(s, EventLogEntryType.Warning, 4);
+             _eventLog.WriteEntry(message + makeExceptionText(exception), EventLogEntryType.Warning, 4);
          }
  
          private void HandleError(string message, Exception exception)
          {
-             string s = message + makeExceptionText(exception);
-             _eventLog.WriteEntry(s, EventLogEntryType.Error, 5);
+             _eventLog.WriteEntry(message + makeExceptionText(exception), EventLogEntryType.Error, 5);
          }
  
          private static string makeExceptionText(Exception exception)
